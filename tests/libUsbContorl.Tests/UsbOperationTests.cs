@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -137,6 +138,28 @@ namespace libUsbContorl.Tests
             Assert.True(usb.LinkLPT("LPT1"));
             Assert.Equal("hello", ReadLpt(usb));
             usb.CloseLptPort();
+        }
+
+        [Fact]
+        public void ReadParamFiresFromTheReadingThreadWhileLinked()
+        {
+            File.WriteAllText(Printer, "");
+            var usb = new UsbOperation();
+            var received = new BlockingCollection<byte[]>();
+            UsbOperation.ReadParamEventHandler handler = data => received.Add(data);
+            usb.ReadParam += handler;
+            try
+            {
+                Assert.True(usb.LinkUSB(Printer));
+                Assert.True(received.TryTake(out byte[] first, TimeSpan.FromSeconds(10)));
+                Assert.Equal(BitConverter.GetBytes(1), first);
+                usb.CloseUSBPort();
+                Assert.False(usb.USBState);
+            }
+            finally
+            {
+                usb.ReadParam -= handler;
+            }
         }
     }
 }
