@@ -6,7 +6,6 @@
 #include <fcntl.h>
 #include <iconv.h>
 #include <stdint.h>
-#include <string.h>
 #include <unistd.h>
 
 intptr_t CreateFile(const uint16_t *fileName, uint32_t desiredAccess, uint32_t shareMode, void *securityAttributes,
