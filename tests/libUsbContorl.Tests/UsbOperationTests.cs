@@ -147,12 +147,16 @@ namespace libUsbContorl.Tests
             var usb = new UsbOperation();
             var received = new BlockingCollection<byte[]>();
             UsbOperation.ReadParamEventHandler handler = data => received.Add(data);
+            UsbOperation.ReadParamEventHandler removed = data => received.Add(null);
             usb.ReadParam += handler;
+            usb.ReadParam += removed;
+            usb.ReadParam -= removed;
             try
             {
                 Assert.True(usb.LinkUSB(Printer));
                 Assert.True(received.TryTake(out byte[] first, TimeSpan.FromSeconds(10)));
                 Assert.Equal(BitConverter.GetBytes(1), first);
+                Assert.Empty(received);
                 usb.CloseUSBPort();
                 Assert.False(usb.USBState);
             }
