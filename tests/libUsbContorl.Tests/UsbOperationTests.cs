@@ -148,8 +148,8 @@ namespace libUsbContorl.Tests
             var received = new BlockingCollection<byte[]>();
             UsbOperation.ReadParamEventHandler handler = data => received.Add(data);
             UsbOperation.ReadParamEventHandler removed = data => received.Add(null);
-            usb.ReadParam += handler;
             usb.ReadParam += removed;
+            usb.ReadParam += handler;
             usb.ReadParam -= removed;
             try
             {
